@@ -54,7 +54,7 @@ namespace BRARITOR
                 // afterwards.
                 mainWindow.SendToRov("00100000010000000110000010000000101000001100000011100000");
                 port.Close();
-                mainWindow.SetSendingTextBox("T1=00100000\nT2=01000000\nT3=01100000\nT4=10000000\nT5=10100000\nT6=11000000\nSVJETLA=11100000" + "\n\n" + "20 40 50 80 A0 C0 E0" + "\n");
+                mainWindow.SetSendingTextBox("T1=00100000\nT2=01000000\nT3=01100000\nT4=10000000\nT5=10100000\nT6=11000000\nSVJETLA=11100000" + "\n\n" + "20 40 60 80 A0 C0 E0" + "\n");
             }
             catch (System.IO.IOException)
             {

@@ -328,15 +328,12 @@ namespace BRARITOR
                                     {
                                         insert = true;
                                         lminz = (ushort)(leftWrist.Depth >> DepthImageFrame.PlayerIndexBitmaskWidth);
-                                        // Both the left and right minimum depth are taken from the
-                                        // left wrist, and both maximums in step 5 from the right
-                                        // wrist.
-                                        rminz = (ushort)(leftWrist.Depth >> DepthImageFrame.PlayerIndexBitmaskWidth);
+                                        rminz = (ushort)(rightWrist.Depth >> DepthImageFrame.PlayerIndexBitmaskWidth);
                                     }
                                     else
                                     {
                                         if ((ushort)(leftWrist.Depth >> DepthImageFrame.PlayerIndexBitmaskWidth) < lminz) lminz = (ushort)(leftWrist.Depth >> DepthImageFrame.PlayerIndexBitmaskWidth);
-                                        if ((ushort)(leftWrist.Depth >> DepthImageFrame.PlayerIndexBitmaskWidth) < rminz) rminz = (ushort)(leftWrist.Depth >> DepthImageFrame.PlayerIndexBitmaskWidth);
+                                        if ((ushort)(rightWrist.Depth >> DepthImageFrame.PlayerIndexBitmaskWidth) < rminz) rminz = (ushort)(rightWrist.Depth >> DepthImageFrame.PlayerIndexBitmaskWidth);
                                     }
                                 }
                                 else if (counter == 5)
@@ -345,12 +342,12 @@ namespace BRARITOR
                                     if (!insert)
                                     {
                                         insert = true;
-                                        lmaxz = (ushort)(rightWrist.Depth >> DepthImageFrame.PlayerIndexBitmaskWidth);
+                                        lmaxz = (ushort)(leftWrist.Depth >> DepthImageFrame.PlayerIndexBitmaskWidth);
                                         rmaxz = (ushort)(rightWrist.Depth >> DepthImageFrame.PlayerIndexBitmaskWidth);
                                     }
                                     else
                                     {
-                                        if ((ushort)(rightWrist.Depth >> DepthImageFrame.PlayerIndexBitmaskWidth) > lmaxz) lmaxz = (ushort)(rightWrist.Depth >> DepthImageFrame.PlayerIndexBitmaskWidth);
+                                        if ((ushort)(leftWrist.Depth >> DepthImageFrame.PlayerIndexBitmaskWidth) > lmaxz) lmaxz = (ushort)(leftWrist.Depth >> DepthImageFrame.PlayerIndexBitmaskWidth);
                                         if ((ushort)(rightWrist.Depth >> DepthImageFrame.PlayerIndexBitmaskWidth) > rmaxz) rmaxz = (ushort)(rightWrist.Depth >> DepthImageFrame.PlayerIndexBitmaskWidth);
                                     }
                                 }
