@@ -16,7 +16,7 @@ namespace RovControl.Tests
 {
     public class MainWindowTests
     {
-        const string ZeroCommand = "00100000 01000000 01100000 10000000 10100000 11000000 11100000";
+        internal const string ZeroCommand = "00100000 01000000 01100000 10000000 10100000 11000000 11100000";
 
         [Fact]
         public void WindowOpensWithTheDiagramAndSaysWhatIsMissing()

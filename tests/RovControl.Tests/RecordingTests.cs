@@ -18,7 +18,6 @@ namespace RovControl.Tests
         const string RightBack = "Left Hand: x: 0 y: 0 z: 0\nRight Hand: x: -2 y: 0 z: -10\n";
         const string RightLowered = "Left Hand: x: 0 y: 0 z: 0\nRight Hand: x: 0 y: -15 z: 0\n";
         const string Released = "Left Hand: x: -5 y: 2 z: 15\nRight Hand: x: 0 y: -15 z: 0\n";
-        const string ZeroCommand = "00100000 01000000 01100000 10000000 10100000 11000000 11100000";
 
         /// <summary>
         /// The sample recording, as the sensor plays it: the start pose, six calibration steps
@@ -59,11 +58,11 @@ namespace RovControl.Tests
             Assert.Equal(new[] { "", "min X\n", "max X\n", "max Y\n", "min Y\n", "max Z\n", "min Z\n" }, prompts);
             Assert.Equal(new[] { Neutral, LeftMoved, RightBack, RightLowered, Released }, commands.Keys);
 
-            Assert.Equal(ZeroCommand, commands[Neutral]);
+            Assert.Equal(MainWindowTests.ZeroCommand, commands[Neutral]);
             Assert.Equal("00110101 01010101 01100101 10000101 10100000 11000000 11100000", commands[LeftMoved]);
             Assert.Equal("00101010 01011010 01101010 10011010 10100000 11000000 11100000", commands[RightBack]);
-            Assert.Equal(ZeroCommand, commands[RightLowered]);
-            Assert.Equal(ZeroCommand, commands[Released]);
+            Assert.Equal(MainWindowTests.ZeroCommand, commands[RightLowered]);
+            Assert.Equal(MainWindowTests.ZeroCommand, commands[Released]);
 
             Assert.Equal(Color.White.ToArgb(), pictures[Neutral][0].ToArgb());
             Assert.Equal(Color.Red.ToArgb(), pictures[Neutral][1].ToArgb());
@@ -75,7 +74,7 @@ namespace RovControl.Tests
             // released hands' zeros.
             Assert.Equal(0, received.Length % 56);
             Assert.True(received.Length / 56 > 30);
-            Assert.Equal(ZeroCommand.Replace(" ", ""), received.Substring(received.Length - 56));
+            Assert.Equal(MainWindowTests.ZeroCommand.Replace(" ", ""), received.Substring(received.Length - 56));
         }
     }
 }
