@@ -235,6 +235,8 @@ namespace BRARITOR
                 p.DashPattern = dashValues;
                 g.DrawArc(p, new Rectangle(210 - 9 * abs, 258 - 9 * abs, 18 * abs, 18 * abs), 270, 180);
             }
+            p.Dispose();
+            g.Dispose();
             mainWindow.SetROVImageBox(j);
         }
 

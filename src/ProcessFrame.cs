@@ -110,11 +110,21 @@ namespace BRARITOR
 
         /// <summary>
         /// Only the skeleton path runs; the color overlay in ProcessVideoFrame is never called from
-        /// here.
+        /// here. The frames are disposed however that path returns, since the sensor delivers no
+        /// new ones while too many are held.
         /// </summary>
         public void ProcessFrames()
         {
-            ProcessSkeletonFrame();
+            try
+            {
+                ProcessSkeletonFrame();
+            }
+            finally
+            {
+                if (skeletonFrame != null) skeletonFrame.Dispose();
+                if (videoFrame != null) videoFrame.Dispose();
+                if (depthFrame != null) depthFrame.Dispose();
+            }
         }
 
         /// <summary>
@@ -219,7 +229,7 @@ namespace BRARITOR
                         }
                         catch (NullReferenceException)
                         {
-                            // A null frame here abandons the whole frame without disposing it.
+                            // A null frame here abandons the whole frame.
                             return;
                         }
 
@@ -362,6 +372,14 @@ namespace BRARITOR
                                     yrStart = (rminy + rmaxy) / 2;
                                     zlStart = (lminz + lmaxz) / 2;
                                     zrStart = (rminz + rmaxz) / 2;
+                                    // A wrist held still through a step leaves a pair equal; one
+                                    // more at the top keeps the mapping below from dividing by 0.
+                                    if (lmaxx == lminx) lmaxx++;
+                                    if (lmaxy == lminy) lmaxy++;
+                                    if (lmaxz == lminz) lmaxz++;
+                                    if (rmaxx == rminx) rmaxx++;
+                                    if (rmaxy == rminy) rmaxy++;
+                                    if (rmaxz == rminz) rmaxz++;
 
                                     calibrated = true;
                                     calibrate = false;
@@ -376,8 +394,7 @@ namespace BRARITOR
 
                             // Maps the calibrated range onto -15..15: with lminx 200 and lmaxx
                             // 400, X 300 gives 30*100/200-15 = 0. Outside the range the values go
-                            // past ±15. If a limit pair is equal, the division throws
-                            // DivideByZeroException.
+                            // past ±15.
                             lx = (int)((30 * (leftWrist.X - lminx)) / (lmaxx - lminx)) - 15;
                             ly = (int)((30 * (leftWrist.Y - lminy)) / (lmaxy - lminy)) - 15;
                             lz = (int)((30 * (depthL - lminz)) / (lmaxz - lminz)) - 15;
@@ -490,13 +507,13 @@ namespace BRARITOR
               DrawPoint(drawingArea, xrStart, yrStart);
             }
 
-            
+            drawingArea.Dispose();
             return j;
         }
 
         private void DrawPoint(Graphics g, int x, int y)
         {
-            g.FillEllipse(new SolidBrush(Color.Red), (x-7), (y-7), 14, 14);
+            g.FillEllipse(Brushes.Red, (x-7), (y-7), 14, 14);
         }
 
         private void DrawBone(Graphics g, Skeleton s, JointType Joint1, JointType Joint2)
@@ -509,14 +526,14 @@ namespace BRARITOR
             // The forearm bones of an engaged hand are drawn white, all others blue.
             if ((LeftActive && (Joint1 == JointType.ElbowLeft || Joint1 == JointType.WristLeft)) || (RightActive && (Joint1 == JointType.WristRight || Joint1 == JointType.ElbowRight)))
             {
-                g.DrawLine(new Pen(Color.White, 6), new System.Drawing.Point(P1.X, P1.Y),new System.Drawing.Point(P2.X, P2.Y));
+                using (Pen pen = new Pen(Color.White, 6)) g.DrawLine(pen, new System.Drawing.Point(P1.X, P1.Y),new System.Drawing.Point(P2.X, P2.Y));
             }
             else
             {
-                g.DrawLine(new Pen(Color.Blue, 6), new System.Drawing.Point(P1.X, P1.Y), new System.Drawing.Point(P2.X, P2.Y));
+                using (Pen pen = new Pen(Color.Blue, 6)) g.DrawLine(pen, new System.Drawing.Point(P1.X, P1.Y), new System.Drawing.Point(P2.X, P2.Y));
             }
-            g.FillEllipse(new SolidBrush(Color.Orange), P1.X - 5, P1.Y - 5, 10, 10);
-            g.FillEllipse(new SolidBrush(Color.Orange), P2.X - 5, P2.Y - 5, 10, 10);
+            g.FillEllipse(Brushes.Orange, P1.X - 5, P1.Y - 5, 10, 10);
+            g.FillEllipse(Brushes.Orange, P2.X - 5, P2.Y - 5, 10, 10);
         }
     }
 }

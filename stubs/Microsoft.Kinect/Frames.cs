@@ -1,5 +1,6 @@
 // Stands in for the Kinect for Windows SDK 1.x and its sensor: the frames of one moment of a
-// recording, a black colour image, an empty depth image and the recorded skeleton.
+// recording, a black colour image, an empty depth image and the recorded skeleton. Each frame holds
+// one of the sensor's few buffers until it is disposed; with all of them held, a frame opens as null.
 using System;
 
 namespace Microsoft.Kinect
@@ -17,22 +18,29 @@ namespace Microsoft.Kinect
 
         public ColorImageFrame OpenColorImageFrame()
         {
-            return sensor.ColorStream.IsEnabled ? new ColorImageFrame() : null;
+            return sensor.ColorStream.IsEnabled && sensor.HoldFrame() ? new ColorImageFrame(sensor) : null;
         }
 
         public DepthImageFrame OpenDepthImageFrame()
         {
-            return sensor.DepthStream.IsEnabled ? new DepthImageFrame() : null;
+            return sensor.DepthStream.IsEnabled && sensor.HoldFrame() ? new DepthImageFrame(sensor) : null;
         }
 
         public SkeletonFrame OpenSkeletonFrame()
         {
-            return sensor.SkeletonStream.IsEnabled ? new SkeletonFrame(joints) : null;
+            return sensor.SkeletonStream.IsEnabled && sensor.HoldFrame() ? new SkeletonFrame(sensor, joints) : null;
         }
     }
 
     public class ColorImageFrame : IDisposable
     {
+        KinectSensor sensor;
+
+        internal ColorImageFrame(KinectSensor sensor)
+        {
+            this.sensor = sensor;
+        }
+
         public int Width { get { return 640; } }
         public int Height { get { return 480; } }
         public int BytesPerPixel { get { return 4; } }
@@ -43,11 +51,22 @@ namespace Microsoft.Kinect
             Array.Clear(pixelData, 0, PixelDataLength);
         }
 
-        public void Dispose() { }
+        public void Dispose()
+        {
+            if (sensor != null) sensor.ReleaseFrame();
+            sensor = null;
+        }
     }
 
     public class DepthImageFrame : IDisposable
     {
+        KinectSensor sensor;
+
+        internal DepthImageFrame(KinectSensor sensor)
+        {
+            this.sensor = sensor;
+        }
+
         public const int PlayerIndexBitmask = 7;
         public const int PlayerIndexBitmaskWidth = 3;
 
@@ -66,15 +85,21 @@ namespace Microsoft.Kinect
             return new ColorImagePoint { X = depthX, Y = depthY };
         }
 
-        public void Dispose() { }
+        public void Dispose()
+        {
+            if (sensor != null) sensor.ReleaseFrame();
+            sensor = null;
+        }
     }
 
     public class SkeletonFrame : IDisposable
     {
         readonly SkeletonPoint[] joints;
+        KinectSensor sensor;
 
-        internal SkeletonFrame(SkeletonPoint[] joints)
+        internal SkeletonFrame(KinectSensor sensor, SkeletonPoint[] joints)
         {
+            this.sensor = sensor;
             this.joints = joints;
         }
 
@@ -93,6 +118,10 @@ namespace Microsoft.Kinect
             }
         }
 
-        public void Dispose() { }
+        public void Dispose()
+        {
+            if (sensor != null) sensor.ReleaseFrame();
+            sensor = null;
+        }
     }
 }

@@ -46,12 +46,16 @@ namespace Microsoft.Kinect
         /// <summary>Focal length in pixels of the pinhole projection onto both 640×480 images.</summary>
         const double FocalLength = 571;
 
+        /// <summary>Frames that can be held undisposed at once; past that no new frame opens.</summary>
+        const int FrameBuffers = 6;
+
         /// <summary>Each recorded pose with the time it ends; null joints mean nobody is tracked.</summary>
         readonly List<KeyValuePair<double, SkeletonPoint[]>> poses = new List<KeyValuePair<double, SkeletonPoint[]>>();
         SynchronizationContext context;
         Stopwatch clock;
         Timer timer;
         int pending;
+        int heldFrames;
 
         public KinectStatus Status { get { return KinectStatus.Connected; } }
         public ColorImageStream ColorStream { get; private set; }
@@ -143,6 +147,18 @@ namespace Microsoft.Kinect
             }
             EventHandler<AllFramesReadyEventArgs> handler = AllFramesReady;
             if (handler != null) handler(this, new AllFramesReadyEventArgs(this, poses[index].Value));
+        }
+
+        internal bool HoldFrame()
+        {
+            if (heldFrames == FrameBuffers) return false;
+            heldFrames++;
+            return true;
+        }
+
+        internal void ReleaseFrame()
+        {
+            heldFrames--;
         }
 
         public DepthImagePoint MapSkeletonPointToDepth(SkeletonPoint point, DepthImageFormat format)

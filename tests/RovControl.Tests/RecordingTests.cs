@@ -76,5 +76,35 @@ namespace RovControl.Tests
             Assert.True(received.Length / 56 > 30);
             Assert.Equal(MainWindowTests.ZeroCommand.Replace(" ", ""), received.Substring(received.Length - 56));
         }
+
+        /// <summary>
+        /// Arms held out level and still through all six steps leave every range a single point;
+        /// the hands still give values, and the vehicle commands, once calibration ends.
+        /// </summary>
+        [Fact]
+        public void StillArmsStillGiveValuesAfterCalibration()
+        {
+            string pose = File.ReadLines("sample.rec").First(l => l.StartsWith("0.5 "));
+            string recording = Path.GetTempFileName();
+            File.WriteAllText(recording, "34" + pose.Substring(3));
+            string kinect, received;
+            using (VehicleLine line = new VehicleLine())
+            {
+                MainWindow window = MainWindowTests.Open(recording, line.Port);
+                Stopwatch clock = Stopwatch.StartNew();
+                while (clock.Elapsed.TotalSeconds < 33)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(10);
+                }
+                kinect = MainWindowTests.Text(window, "kinectTextBox");
+                window.Close();
+                received = line.Received();
+            }
+            File.Delete(recording);
+
+            Assert.StartsWith("Left Hand: ", kinect);
+            Assert.True(received.Length / 56 > 30);
+        }
     }
 }
