@@ -32,14 +32,26 @@ namespace Microsoft.Kinect
         }
     }
 
-    public class ColorImageFrame : IDisposable
+    /// <summary>A frame that holds one of its sensor's buffers until it is disposed.</summary>
+    public abstract class HeldFrame : IDisposable
     {
         KinectSensor sensor;
 
-        internal ColorImageFrame(KinectSensor sensor)
+        internal HeldFrame(KinectSensor sensor)
         {
             this.sensor = sensor;
         }
+
+        public void Dispose()
+        {
+            if (sensor != null) sensor.ReleaseFrame();
+            sensor = null;
+        }
+    }
+
+    public class ColorImageFrame : HeldFrame
+    {
+        internal ColorImageFrame(KinectSensor sensor) : base(sensor) { }
 
         public int Width { get { return 640; } }
         public int Height { get { return 480; } }
@@ -50,22 +62,11 @@ namespace Microsoft.Kinect
         {
             Array.Clear(pixelData, 0, PixelDataLength);
         }
-
-        public void Dispose()
-        {
-            if (sensor != null) sensor.ReleaseFrame();
-            sensor = null;
-        }
     }
 
-    public class DepthImageFrame : IDisposable
+    public class DepthImageFrame : HeldFrame
     {
-        KinectSensor sensor;
-
-        internal DepthImageFrame(KinectSensor sensor)
-        {
-            this.sensor = sensor;
-        }
+        internal DepthImageFrame(KinectSensor sensor) : base(sensor) { }
 
         public const int PlayerIndexBitmask = 7;
         public const int PlayerIndexBitmaskWidth = 3;
@@ -84,22 +85,14 @@ namespace Microsoft.Kinect
         {
             return new ColorImagePoint { X = depthX, Y = depthY };
         }
-
-        public void Dispose()
-        {
-            if (sensor != null) sensor.ReleaseFrame();
-            sensor = null;
-        }
     }
 
-    public class SkeletonFrame : IDisposable
+    public class SkeletonFrame : HeldFrame
     {
         readonly SkeletonPoint[] joints;
-        KinectSensor sensor;
 
-        internal SkeletonFrame(KinectSensor sensor, SkeletonPoint[] joints)
+        internal SkeletonFrame(KinectSensor sensor, SkeletonPoint[] joints) : base(sensor)
         {
-            this.sensor = sensor;
             this.joints = joints;
         }
 
@@ -116,12 +109,6 @@ namespace Microsoft.Kinect
                     Joints = new JointCollection(joints ?? new SkeletonPoint[20])
                 };
             }
-        }
-
-        public void Dispose()
-        {
-            if (sensor != null) sensor.ReleaseFrame();
-            sensor = null;
         }
     }
 }
