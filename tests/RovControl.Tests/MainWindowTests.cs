@@ -123,6 +123,7 @@ namespace RovControl.Tests
         {
             Thread.Sleep(200);
             socat.Kill();
+            socat.WaitForExit();
             return received.Result;
         }
 
