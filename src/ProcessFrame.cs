@@ -518,8 +518,7 @@ namespace BRARITOR
 
         private void DrawBone(Graphics g, Skeleton s, JointType Joint1, JointType Joint2)
         {
-            ColorImageFormat format = ColorImageFormat.Undefined;
-            format = ColorImageFormat.RgbResolution640x480Fps30;
+            ColorImageFormat format = ColorImageFormat.RgbResolution640x480Fps30;
             ColorImagePoint P1 = sensor.MapSkeletonPointToColor(s.Joints[Joint1].Position, format);
             ColorImagePoint P2 = sensor.MapSkeletonPointToColor(s.Joints[Joint2].Position, format);
 
