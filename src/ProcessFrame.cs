@@ -162,8 +162,8 @@ namespace BRARITOR
 
                     // Clamped to Width-2 and Height-2 because each depth pixel is written to two
                     // color rows and two adjacent pixels (8 bytes at 4 bytes per pixel).
-                    x = (int)Math.Max(0, Math.Min(x, videoFrame.Width - 2));
-                    y = (int)Math.Max(0, Math.Min(y, videoFrame.Height - 2));
+                    x = Math.Max(0, Math.Min(x, videoFrame.Width - 2));
+                    y = Math.Max(0, Math.Min(y, videoFrame.Height - 2));
 
                     for (int z = 0; z < 8; z++)
                     {
@@ -395,12 +395,12 @@ namespace BRARITOR
                             // Maps the calibrated range onto -15..15: with lminx 200 and lmaxx
                             // 400, X 300 gives 30*100/200-15 = 0. Outside the range the values go
                             // past ±15.
-                            lx = (int)((30 * (leftWrist.X - lminx)) / (lmaxx - lminx)) - 15;
-                            ly = (int)((30 * (leftWrist.Y - lminy)) / (lmaxy - lminy)) - 15;
-                            lz = (int)((30 * (depthL - lminz)) / (lmaxz - lminz)) - 15;
-                            rx = (int)((30 * (rightWrist.X - rminx)) / (rmaxx - rminx)) - 15;
-                            ry = (int)((30 * (rightWrist.Y - rminy)) / (rmaxy - rminy)) - 15;
-                            rz = (int)((30 * (depthR - rminz)) / (rmaxz - rminz)) - 15;
+                            lx = (30 * (leftWrist.X - lminx)) / (lmaxx - lminx) - 15;
+                            ly = (30 * (leftWrist.Y - lminy)) / (lmaxy - lminy) - 15;
+                            lz = (30 * (depthL - lminz)) / (lmaxz - lminz) - 15;
+                            rx = (30 * (rightWrist.X - rminx)) / (rmaxx - rminx) - 15;
+                            ry = (30 * (rightWrist.Y - rminy)) / (rmaxy - rminy) - 15;
+                            rz = (30 * (depthR - rminz)) / (rmaxz - rminz) - 15;
 
                            
                             // Pushing the left wrist near its calibrated minimum depth (lz below
