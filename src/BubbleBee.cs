@@ -191,8 +191,8 @@ namespace BRARITOR
         /// </summary>
         private void DrawLines()
         {
-            Bitmap j =(Bitmap)Image.Clone();
-            Graphics g = Graphics.FromImage(j);
+            Bitmap diagram =(Bitmap)Image.Clone();
+            Graphics g = Graphics.FromImage(diagram);
             Pen p = new Pen(Color.Blue, 4);
             g.DrawLine(p, new System.Drawing.Point(136, 133), new System.Drawing.Point(136 - 4 * T[0], 133 + 4 * T[0]));
             g.DrawLine(p, new System.Drawing.Point(136, 384), new System.Drawing.Point(136 + 4 * T[1], 384 + 4 * T[1]));
@@ -237,7 +237,7 @@ namespace BRARITOR
             }
             p.Dispose();
             g.Dispose();
-            mainWindow.SetROVImageBox(j);
+            mainWindow.SetROVImageBox(diagram);
         }
 
         /// <summary>
@@ -275,23 +275,23 @@ namespace BRARITOR
         /// </summary>
         private string GetBitsFromInt(int x)
         {
-            string T;
+            string bits;
             if (x >= 0)
             {
-                T = "0";
+                bits = "0";
             }
             else
             {
-                T = "1";
+                bits = "1";
                 x = -x;
             }
-            T += System.Convert.ToString(x, 2);
-            while (T.Length < 5)
+            bits += System.Convert.ToString(x, 2);
+            while (bits.Length < 5)
             {
                 // Zero padding goes after the sign character, not in front of it.
-                T = T.Insert(1, "0");
+                bits = bits.Insert(1, "0");
             }
-            return T;
+            return bits;
         }
 
         public void SetSteps(int x, int y, int z)
