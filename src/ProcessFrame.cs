@@ -426,9 +426,7 @@ namespace BRARITOR
                             mainWindow.SendToBubbleBee(LeftActive, RightActive, lx, ly, lz, rx, ry, rz);
                         }
 
-                        Bitmap j = DrawSkeleton(s);
-
-                        mainWindow.SetSkeleton(j);
+                        mainWindow.SetSkeleton(DrawSkeleton(s));
 
                         try
                         {
@@ -470,12 +468,12 @@ namespace BRARITOR
         /// </summary>
         private Bitmap DrawSkeleton(Skeleton s)
         {
-            Bitmap j;
+            Bitmap image;
             Graphics drawingArea;
             try
             {
-                j = new Bitmap(videoFrame.Width, videoFrame.Height, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
-                drawingArea = Graphics.FromImage(j);
+                image = new Bitmap(videoFrame.Width, videoFrame.Height, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+                drawingArea = Graphics.FromImage(image);
             }
             catch (ArgumentException)
             {
@@ -508,7 +506,7 @@ namespace BRARITOR
             }
 
             drawingArea.Dispose();
-            return j;
+            return image;
         }
 
         private void DrawPoint(Graphics g, int x, int y)
