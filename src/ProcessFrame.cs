@@ -416,11 +416,11 @@ namespace BRARITOR
                             // so control never starts from a far-off position.
                             if (!LeftActive)
                             {
-                                if (Check(lx, ly, lz)) LeftActive = true;
+                                if (InNeutralZone(lx, ly, lz)) LeftActive = true;
                             }
                             if (!RightActive)
                             {
-                                if (Check(rx, ry, rz)) RightActive = true;
+                                if (InNeutralZone(rx, ry, rz)) RightActive = true;
                             }
 
                             mainWindow.SendToBubbleBee(LeftActive, RightActive, lx, ly, lz, rx, ry, rz);
@@ -447,7 +447,7 @@ namespace BRARITOR
         /// True when all three values are strictly inside -5..5, the neutral zone around the
         /// calibrated centre.
         /// </summary>
-        private bool Check(int x, int y, int z)
+        private bool InNeutralZone(int x, int y, int z)
         {
             if (x < 5 && x > -5)
             {
