@@ -12,9 +12,9 @@ namespace Microsoft.Kinect
 {
     public enum KinectStatus { Connected }
 
-    public enum ColorImageFormat { Undefined, RgbResolution640x480Fps30 }
+    public enum ColorImageFormat { RgbResolution640x480Fps30 }
 
-    public enum DepthImageFormat { Undefined, Resolution640x480Fps30 }
+    public enum DepthImageFormat { Resolution640x480Fps30 }
 
     public class ColorImageStream
     {
